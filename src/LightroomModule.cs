@@ -9,6 +9,7 @@ namespace PaddyDotNet
     [Flags]
     public enum LightroomModule
     {
+        None = 0,
         Grid = 0x1,
         Loupe = 0x2,
         Develop = 0x4,

@@ -74,13 +74,17 @@ namespace PaddyDotNet.Midi
         }
 
         /// <summary>
-        /// Only the output device is opened; the input index goes unused, so _inputDevice stays
-        /// null.
+        /// Opens both devices; the input device delivers its control changes to
+        /// inputDevice_ControlChange from then on.
         /// </summary>
         public void Open(int input, int output)
         {
             _outputDevice = OutputDevice.InstalledDevices[output];
             _outputDevice.Open();
+            _inputDevice = InputDevice.InstalledDevices[input];
+            _inputDevice.Open();
+            _inputDevice.ControlChange += inputDevice_ControlChange;
+            _inputDevice.StartReceiving(null);
         }
 
         public void Close()
@@ -208,6 +212,7 @@ namespace PaddyDotNet.Midi
 
                     lock (_lockobj)
                     {
+                        UpdateLightroomSliders();
                         UpdateMidiEncoders(false);
 
                     }
