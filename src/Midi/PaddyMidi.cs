@@ -95,6 +95,7 @@ namespace PaddyDotNet.Midi
             }
             if (_inputDevice != null && _inputDevice.IsOpen)
             {
+               _inputDevice.ControlChange -= inputDevice_ControlChange;
                _inputDevice.Close();
             }
         }
