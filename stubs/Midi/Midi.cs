@@ -67,10 +67,9 @@ namespace Midi
         public delegate void ControlChangeHandler(ControlChangeMessage msg);
         public event ControlChangeHandler ControlChange;
 
-        private Thread _receiveThread;
+        private bool _receiving;
 
         public bool IsOpen { get; private set; }
-        public bool IsReceiving { get; private set; }
 
         public void Open()
         {
@@ -79,7 +78,7 @@ namespace Midi
 
         public void Close()
         {
-            IsReceiving = false;
+            _receiving = false;
             IsOpen = false;
         }
 
@@ -87,13 +86,13 @@ namespace Midi
         {
             string file = Environment.GetEnvironmentVariable("PADDY_MIDI_KNOBS");
             string[] lines = string.IsNullOrEmpty(file) ? new string[0] : File.ReadAllLines(file);
-            IsReceiving = true;
-            _receiveThread = new Thread(() =>
+            _receiving = true;
+            Thread thread = new Thread(() =>
             {
                 foreach (string line in lines)
                 {
                     Thread.Sleep(500);
-                    if (!IsReceiving)
+                    if (!_receiving)
                     {
                         break;
                     }
@@ -101,8 +100,8 @@ namespace Midi
                     ControlChange?.Invoke(new ControlChangeMessage((Channel)int.Parse(parts[0]), (Control)int.Parse(parts[1]), int.Parse(parts[2])));
                 }
             });
-            _receiveThread.IsBackground = true;
-            _receiveThread.Start();
+            thread.IsBackground = true;
+            thread.Start();
         }
     }
 }
