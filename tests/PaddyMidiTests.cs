@@ -105,5 +105,26 @@ namespace PaddyDotNet.Tests
                 Assert.Equal(0, Count(output.Text, "ControlChange 2 20 50"));
             }
         }
+
+        [Fact]
+        public void JpegTemperatureKnobIsWrittenOnTheLinearScale()
+        {
+            string knobs = Path.GetTempFileName();
+            File.WriteAllText(knobs, "0 9 127\n");
+            Environment.SetEnvironmentVariable("PADDY_MIDI_KNOBS", knobs);
+            Lightroom.ShowDevelop(400, "Edit 168 ", "Edit 198 0");
+            WindowManager wm = new WindowManager();
+            PaddyMidi midi = new PaddyMidi(wm);
+            using (StandardOutput output = new StandardOutput())
+            {
+                midi.Open(0, 0);
+                midi.AssignSlider(0, 9, LightroomSlider.Temperature);
+                midi.StartLoop(20);
+                Assert.True(StandardOutput.Until(() => wm.GetControlText("Edit", 198) != "0"));
+                midi.StopLoop();
+                midi.Close();
+                Assert.Equal("100", wm.GetControlText("Edit", 198));
+            }
+        }
     }
 }

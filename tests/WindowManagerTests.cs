@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using PaddyDotNet.WindowManagement;
 using Xunit;
 
@@ -130,6 +131,21 @@ namespace PaddyDotNet.Tests
             Assert.Equal(50, wm.GetSliderValue(LightroomSlider.Contrast).LiteralValue);
             Assert.Equal(150, wm.GetSliderValue(LightroomSlider.Sharpening).LiteralValue);
             Assert.Equal("150", wm.GetControlText("Edit", 226));
+
+            // Temperature's byte is written back on the piecewise scale it is read on.
+            Assert.True(wm.SetSliderValueByte(LightroomSlider.Temperature, 39));
+            Assert.Equal("5211", wm.GetControlText("Edit", 198));
+            Assert.Equal(39, wm.GetSliderValue(LightroomSlider.Temperature).Byte);
+        }
+
+        [Fact]
+        public void JpegTemperatureIsLinear()
+        {
+            Lightroom.ShowDevelop(400, "Edit 168 ", "Edit 198 + 25");
+            WindowManager wm = new WindowManager();
+            Assert.Equal(79, wm.GetSliderValue(LightroomSlider.Temperature).Byte);
+            Assert.True(wm.SetSliderValueByte(LightroomSlider.Temperature, 64));
+            Assert.Equal("1", wm.GetControlText("Edit", 198));
         }
 
         [Fact]
@@ -151,6 +167,26 @@ namespace PaddyDotNet.Tests
             Assert.True(wm.IsWindowVisible("AfxWnd100u", 722));
             Assert.False(wm.IsWindowVisible("AfxWnd100u", 341));
             Assert.Equal(400, wm.CountWindows("AfxWnd100u", 313));
+        }
+
+        [Fact]
+        public void LookupsDuringARefreshStillFindTheControls()
+        {
+            Lightroom.Show(0, 400);
+            WindowManager wm = new WindowManager();
+            bool stop = false;
+            // With no module shown, each GetCurrentModule refreshes the handles.
+            Thread refresher = new Thread(() => { while (!stop) wm.GetCurrentModule(); });
+            refresher.Start();
+            int missed = 0;
+            for (int i = 0; i < 2000; i++)
+            {
+                if (!wm.IsWindowValid("AfxWnd100u", 722, false))
+                    missed++;
+            }
+            stop = true;
+            refresher.Join();
+            Assert.Equal(0, missed);
         }
     }
 }

@@ -261,10 +261,10 @@ namespace PaddyDotNet.Midi
             {
                 if (kvp.Value != _previousValues[kvp.Key])
                 {
-                    if (kvp.Key == LightroomSlider.Temperature)
+                    if (kvp.Key == LightroomSlider.Temperature && _windowManager.GetCurrentFileType() == LightroomFileType.Raw)
                     {
-                        // Temperature runs on a four-part piecewise scale rather than a linear
-                        // byte mapping: 0 is 2000, 71 is about 7846, 86 is about 10434, 108 is
+                        // A raw file's Temperature runs on a four-part piecewise scale rather than a
+                        // linear byte mapping: 0 is 2000, 71 is about 7846, 86 is about 10434, 108 is
                         // about 18888, and 127 is about 49999.
                         if (kvp.Value <= 71)
                         {

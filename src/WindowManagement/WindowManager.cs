@@ -161,17 +161,14 @@ namespace PaddyDotNet.WindowManagement
 
         private void RefreshHandles()
         {
-            // The dictionary is replaced before enumeration rather than cleared, so readers
-            // holding the old instance see a consistent snapshot; EnumWindowsProc then fills the
-            // new one.
-            _handles = new Dictionary<string, List<IntPtr>>();
-
             IntPtr hWnd = Win32Api.FindWindow("AgWinMainFrame", null);
-            // The lock covers only the enumeration, which is the only place EnumWindowsProc adds
-            // entries; GetControlHandle calls this while already holding _lockObj, which works
-            // because Monitor locks are re-entrant.
+            // The lock covers replacing the dictionary and the enumeration, the only place
+            // EnumWindowsProc adds entries, so no look-up sees it half filled; GetControlHandle
+            // calls this while already holding _lockObj, which works because Monitor locks are
+            // re-entrant.
             lock (_lockObj)
             {
+                _handles = new Dictionary<string, List<IntPtr>>();
                 // EnumChildWindows walks all descendants, not only direct children, so the
                 // per-class numbering depends on the whole window tree.
                 Win32Api.EnumChildWindows(hWnd, _ptr, 0);
@@ -333,7 +330,7 @@ namespace PaddyDotNet.WindowManagement
                 double valueRange = entry.ValueMax - entry.ValueMin;
                 double literalValueDelta = ret.LiteralValue - entry.ValueMin;
 
-                if (entry.Slider == LightroomSlider.Temperature)
+                if (entry.Slider == LightroomSlider.Temperature && entry.FileType == LightroomFileType.Raw)
                 {
                     
                     // The literal values above 2000 are not distributed evenly across control values 0 through 127.
@@ -430,8 +427,22 @@ namespace PaddyDotNet.WindowManagement
 
         private bool SetSliderValueByte(SliderMapping entry, LightroomHslPanelState hslState, byte value)
         {
+            // A raw file's Temperature step goes back on the piecewise scale GetSliderValue reads
+            // it on, e.g. 39 becomes 39 * 82.34 + 2000 = 5211.
+            if (entry.Slider == LightroomSlider.Temperature && entry.FileType == LightroomFileType.Raw)
+            {
+                if (value >= 108)
+                    return SetSliderValue(entry, hslState, (value - 108) * 1637.47 + 18888);
+                else if (value >= 86)
+                    return SetSliderValue(entry, hslState, (value - 86) * 384.27 + 10434);
+                else if (value >= 71)
+                    return SetSliderValue(entry, hslState, (value - 71) * 172.53 + 7846);
+                else
+                    return SetSliderValue(entry, hslState, value * 82.34 + 2000);
+            }
+
             // Dividing by 1.27 turns a step into a percent, e.g. 127 becomes 100 and 64 becomes
-            // 50.39. This path is linear for every slider, including Temperature.
+            // 50.39.
             return SetSliderValuePercent(entry, hslState, (double)value / 1.27);
         }
 
