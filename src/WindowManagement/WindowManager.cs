@@ -485,17 +485,17 @@ namespace PaddyDotNet.WindowManagement
             // layout each colour takes three controls (hue, saturation, luminance), so orange
             // starts at 3 and magenta at 21. Example: green luminance with ColorAllOpen is base +
             // 9 + 2 = base + 11.
-            int consoleOffset = 0;
-            int colorBwSaturationOffset = 8;
-            int colorBwLuminosityOffset = 16;
-            int colorBwNonConsoleOffset = 0;
-            int redOffset = 3;
-            int orangeOffset = 6;
-            int yellowOffset = 9;
-            int greenOffset = 12;
-            int aquaOffset = 15;
-            int blueOffset = 18;
-            int purpleOffset = 21;
+            int hueOffset = 0;
+            int saturationOffset = 8;
+            int luminosityOffset = 16;
+            int redOffset = 0;
+            int orangeOffset = 3;
+            int yellowOffset = 6;
+            int greenOffset = 9;
+            int aquaOffset = 12;
+            int blueOffset = 15;
+            int purpleOffset = 18;
+            int magentaOffset = 21;
 
             int hueControlNumber = entry.ControlNumber;
 
@@ -505,11 +505,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset;
+                            return hueControlNumber + hueOffset;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + colorBwNonConsoleOffset;
+                            return hueControlNumber + redOffset;
                         case LightroomHslPanelState.ColorRedOpen:
                             return hueControlNumber;
                     }
@@ -520,11 +520,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 1;
+                            return hueControlNumber + hueOffset + 1;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 1;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + redOffset;
+                            return hueControlNumber + orangeOffset;
                         case LightroomHslPanelState.ColorOrangeOpen:
                             return hueControlNumber;
                     }
@@ -533,11 +533,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 2;
+                            return hueControlNumber + hueOffset + 2;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 2;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + orangeOffset;
+                            return hueControlNumber + yellowOffset;
                         case LightroomHslPanelState.ColorYellowOpen:
                             return hueControlNumber;
                     }
@@ -546,11 +546,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 3;
+                            return hueControlNumber + hueOffset + 3;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 3;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + yellowOffset;
+                            return hueControlNumber + greenOffset;
                         case LightroomHslPanelState.ColorGreenOpen:
                             return hueControlNumber;
                     }
@@ -559,11 +559,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 4;
+                            return hueControlNumber + hueOffset + 4;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 4;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + greenOffset;
+                            return hueControlNumber + aquaOffset;
                         case LightroomHslPanelState.ColorAquaOpen:
                             return hueControlNumber;
                     }
@@ -572,11 +572,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 5;
+                            return hueControlNumber + hueOffset + 5;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 5;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + aquaOffset;
+                            return hueControlNumber + blueOffset;
                         case LightroomHslPanelState.ColorBlueOpen:
                             return hueControlNumber;
                     }
@@ -585,11 +585,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 6;
+                            return hueControlNumber + hueOffset + 6;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 6;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + blueOffset;
+                            return hueControlNumber + purpleOffset;
                         case LightroomHslPanelState.ColorPurpleOpen:
                             return hueControlNumber;
                     }
@@ -598,11 +598,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + consoleOffset + 7;
+                            return hueControlNumber + hueOffset + 7;
                         case LightroomHslPanelState.HslHueOpen:
                             return hueControlNumber + 7;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + purpleOffset;
+                            return hueControlNumber + magentaOffset;
                         case LightroomHslPanelState.ColorMagentaOpen:
                             return hueControlNumber;
                     }
@@ -611,11 +611,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset;
+                            return hueControlNumber + saturationOffset;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + colorBwNonConsoleOffset + 1;
+                            return hueControlNumber + redOffset + 1;
                         case LightroomHslPanelState.ColorRedOpen:
                             return hueControlNumber + 1;
                     }
@@ -624,11 +624,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 1;
+                            return hueControlNumber + saturationOffset + 1;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 1;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + redOffset + 1;
+                            return hueControlNumber + orangeOffset + 1;
                         case LightroomHslPanelState.ColorOrangeOpen:
                             return hueControlNumber + 1;
                     }
@@ -637,11 +637,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 2;
+                            return hueControlNumber + saturationOffset + 2;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 2;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + orangeOffset + 1;
+                            return hueControlNumber + yellowOffset + 1;
                         case LightroomHslPanelState.ColorYellowOpen:
                             return hueControlNumber + 1;
                     }
@@ -650,11 +650,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 3;
+                            return hueControlNumber + saturationOffset + 3;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 3;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + yellowOffset + 1;
+                            return hueControlNumber + greenOffset + 1;
                         case LightroomHslPanelState.ColorGreenOpen:
                             return hueControlNumber + 1;
                     }
@@ -663,11 +663,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 4;
+                            return hueControlNumber + saturationOffset + 4;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 4;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + greenOffset + 1;
+                            return hueControlNumber + aquaOffset + 1;
                         case LightroomHslPanelState.ColorAquaOpen:
                             return hueControlNumber + 1;
                     }
@@ -676,11 +676,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 5;
+                            return hueControlNumber + saturationOffset + 5;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 5;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + aquaOffset + 1;
+                            return hueControlNumber + blueOffset + 1;
                         case LightroomHslPanelState.ColorBlueOpen:
                             return hueControlNumber + 1;
                     }
@@ -689,11 +689,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 6;
+                            return hueControlNumber + saturationOffset + 6;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 6;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + blueOffset + 1;
+                            return hueControlNumber + purpleOffset + 1;
                         case LightroomHslPanelState.ColorPurpleOpen:
                             return hueControlNumber + 1;
                     }
@@ -702,11 +702,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwSaturationOffset + 7;
+                            return hueControlNumber + saturationOffset + 7;
                         case LightroomHslPanelState.HslSaturationOpen:
                             return hueControlNumber + 7;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + purpleOffset + 1;
+                            return hueControlNumber + magentaOffset + 1;
                         case LightroomHslPanelState.ColorMagentaOpen:
                             return hueControlNumber + 1;
                     }
@@ -715,11 +715,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset;
+                            return hueControlNumber + luminosityOffset;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + colorBwNonConsoleOffset + 2;
+                            return hueControlNumber + redOffset + 2;
                         case LightroomHslPanelState.ColorRedOpen:
                             return hueControlNumber + 2;
                     }
@@ -728,11 +728,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 1;
+                            return hueControlNumber + luminosityOffset + 1;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 1;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + redOffset + 2;
+                            return hueControlNumber + orangeOffset + 2;
                         case LightroomHslPanelState.ColorOrangeOpen:
                             return hueControlNumber + 2;
                     }
@@ -741,11 +741,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 2;
+                            return hueControlNumber + luminosityOffset + 2;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 2;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + orangeOffset + 2;
+                            return hueControlNumber + yellowOffset + 2;
                         case LightroomHslPanelState.ColorYellowOpen:
                             return hueControlNumber + 2;
                     }
@@ -754,11 +754,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 3;
+                            return hueControlNumber + luminosityOffset + 3;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 3;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + yellowOffset + 2;
+                            return hueControlNumber + greenOffset + 2;
                         case LightroomHslPanelState.ColorGreenOpen:
                             return hueControlNumber + 2;
                     }
@@ -767,11 +767,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 4;
+                            return hueControlNumber + luminosityOffset + 4;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 4;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + greenOffset + 2;
+                            return hueControlNumber + aquaOffset + 2;
                         case LightroomHslPanelState.ColorAquaOpen:
                             return hueControlNumber + 2;
                     }
@@ -780,11 +780,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 5;
+                            return hueControlNumber + luminosityOffset + 5;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 5;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + aquaOffset + 2;
+                            return hueControlNumber + blueOffset + 2;
                         case LightroomHslPanelState.ColorBlueOpen:
                             return hueControlNumber + 2;
                     }
@@ -793,11 +793,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 6;
+                            return hueControlNumber + luminosityOffset + 6;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 6;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + blueOffset + 2;
+                            return hueControlNumber + purpleOffset + 2;
                         case LightroomHslPanelState.ColorPurpleOpen:
                             return hueControlNumber + 2;
                     }
@@ -806,11 +806,11 @@ namespace PaddyDotNet.WindowManagement
                     switch (state)
                     {
                         case LightroomHslPanelState.HslAllOpen:
-                            return hueControlNumber + colorBwLuminosityOffset + 7;
+                            return hueControlNumber + luminosityOffset + 7;
                         case LightroomHslPanelState.HslLuminosityOpen:
                             return hueControlNumber + 7;
                         case LightroomHslPanelState.ColorAllOpen:
-                            return hueControlNumber + purpleOffset + 2;
+                            return hueControlNumber + magentaOffset + 2;
                         case LightroomHslPanelState.ColorMagentaOpen:
                             return hueControlNumber + 2;
                     }
