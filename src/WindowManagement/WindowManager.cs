@@ -72,7 +72,7 @@ namespace PaddyDotNet.WindowManagement
             // WM_GETTEXTLENGTH gives the length without the terminator, so the buffer gets one
             // extra character; a zero length returns an empty string, which callers treat as
             // control not found.
-            int len = ((IntPtr)(Win32Api.SendMessage(hWnd, Win32Api.WM_GETTEXTLENGTH, 0, 0))).ToInt32();
+            int len = Win32Api.SendMessage(hWnd, Win32Api.WM_GETTEXTLENGTH, 0, 0).ToInt32();
             if (len > 0)
             {
                 ret = new StringBuilder(len + 1);
@@ -189,10 +189,9 @@ namespace PaddyDotNet.WindowManagement
 
         private string GetWindowClass(IntPtr hWnd)
         {
-            StringBuilder windowClass = new StringBuilder(256);
             // The buffer holds 257 characters while GetClassName is told 256, leaving room for the
             // terminator.
-            windowClass = new StringBuilder(256 + 1);
+            StringBuilder windowClass = new StringBuilder(256 + 1);
             Win32Api.GetClassName(hWnd, windowClass, 256);
             return windowClass.ToString();
         }
@@ -323,7 +322,7 @@ namespace PaddyDotNet.WindowManagement
             if (ret.LiteralValue == entry.ValueMin)
             {
                 ret.Percent = 0;
-                ret.Byte = (byte)0;
+                ret.Byte = 0;
             }
             else
             {
@@ -443,7 +442,7 @@ namespace PaddyDotNet.WindowManagement
 
             // Dividing by 1.27 turns a step into a percent, e.g. 127 becomes 100 and 64 becomes
             // 50.39.
-            return SetSliderValuePercent(entry, hslState, (double)value / 1.27);
+            return SetSliderValuePercent(entry, hslState, value / 1.27);
         }
 
         private int GetControlNumber(ControlMapEntry entry, LightroomHslPanelState hslState)
