@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Midi;
-using System.Diagnostics;
 using PaddyDotNet;
 using PaddyDotNet.WindowManagement;
 using System.Threading;
@@ -150,7 +149,7 @@ namespace PaddyDotNet.Midi
                 // stay consistent, but the method still returns 0.
                 try
                 {
-                    _midiSliderMapping.Add(new MidiControl() { Channel = (Channel)channel, Control = (Control)control }, slider);
+                    _midiSliderMapping.Add(controlKey, slider);
                     if (!_sliderMidiMapping.ContainsKey(slider))
                     {
                         _sliderMidiMapping.Add(slider, new List<MidiControl>());
@@ -196,10 +195,6 @@ namespace PaddyDotNet.Midi
             bool initialized = false;
             while (_continueLoop)
             {
-                Stopwatch t = new Stopwatch();
-                t.Start();
-
-
                 // Lightroom must be in develop mode
                 if (_windowManager.GetCurrentModule() == LightroomModule.Develop)
                 {
@@ -223,7 +218,6 @@ namespace PaddyDotNet.Midi
                     initialized = false;
                 }
 
-                t.Stop();
                 Thread.Sleep(_loopSleepTime);
             }
         }
