@@ -17,7 +17,7 @@ namespace PaddyDotNet.XKeys
         private bool _redLedOn = false;
         private bool _greenLedOn = false;
 
-        IntPtr _paddyHandle = (IntPtr)0;
+        IntPtr _paddyHandle = IntPtr.Zero;
 
         [DllImport("user32.dll", SetLastError = true)]
         static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
@@ -132,7 +132,7 @@ namespace PaddyDotNet.XKeys
                 // first match in enumeration order is used.
                 if (myPieDevice.HidUsagePage == 0x0C) 
                 {
-                    if ((myPieDevice.Pid == 0x02A7) || (myPieDevice.Pid == 0x0291))
+                    if ((myPieDevice.Pid == (int)XKeysModelPid.ProMWII) || (myPieDevice.Pid == 0x0291))
                     {
                         deviceFound = myPieDevice;
                         break;
