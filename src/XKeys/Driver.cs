@@ -364,7 +364,7 @@ namespace PaddyDotNet.XKeys
         #endregion
 
         #region PIEErrorHandler Members
-        public void HandlePIEHidError(int error, PIEDevice sourceDevices)
+        public void HandlePIEHidError(int error, PIEDevice sourceDevice)
         {
             // The error code is sent as both wParam and lParam.
             SendMessage(PaddyHandle, 0x4002, error, error);
